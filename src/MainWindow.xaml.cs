@@ -290,6 +290,9 @@ namespace AU3500_FWUpdater
 
                 fs.Seek(0, SeekOrigin.Begin);
                 UInt32 fwSize = (uint)fs.Length;
+                if (!CheckFlashSize(fwSize)) {
+                    return false;
+                }
                 UInt32 startAddr = (type == Flash.BM83) ? Config.ExtFlash_BM83_StartAddr : 0;
 
                 UInt32 currentAddr = startAddr;
@@ -655,6 +658,13 @@ namespace AU3500_FWUpdater
         private void Done_Click(object sender, RoutedEventArgs e) {
             Config.Log("Done Click");
             Application.Current.Shutdown();
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e) {
+            if (CurrentStep == Step.Step2) {
+                CancelUpdate cancelWin = new CancelUpdate();
+                e.Cancel = cancelWin.ShowDialog() != true;
+            }
         }
 
         private void Setting_Click(object sender, RoutedEventArgs e) {
