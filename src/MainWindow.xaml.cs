@@ -291,6 +291,7 @@ namespace AU3500_FWUpdater
                 fs.Seek(0, SeekOrigin.Begin);
                 UInt32 fwSize = (uint)fs.Length;
                 if (!CheckFlashSize(fwSize)) {
+                    fs.Close();
                     return false;
                 }
                 UInt32 startAddr = (type == Flash.BM83) ? Config.ExtFlash_BM83_StartAddr : 0;
@@ -323,6 +324,7 @@ namespace AU3500_FWUpdater
                         }
                         else {
                             Config.Log("program write data error");
+                            fs.Close();
                             return false;
                         }
                     }
@@ -335,6 +337,7 @@ namespace AU3500_FWUpdater
 
                 if (totalWritten != fwSize) {
                     Config.Log("totalWritten != fwSize");
+                    fs.Close();
                     return false;
                 }
 
@@ -410,6 +413,7 @@ namespace AU3500_FWUpdater
         }
 
         private void ProgramFail() {
+            Conductor.Close_Port();
             this.Dispatcher.Invoke(() =>
             {
                 UpdateFail connectWin = new UpdateFail();
