@@ -13,7 +13,7 @@ namespace AU3500_FWUpdater
         {
             InitializeComponent();
 
-            (((MainWindow)Application.Current.MainWindow).WindowBlurEffect as System.Windows.Media.Effects.BlurEffect).Radius = 5;
+            ((MainWindow)Application.Current.MainWindow).WindowBlurEffect.Radius = 5;
             StartupPopMessage_String.Text = CultureHelper.Translate("Pop6_String1");
 
         }
@@ -24,7 +24,7 @@ namespace AU3500_FWUpdater
         /// </summary>
         private void Button_OK_Click(object sender, RoutedEventArgs e)
         {
-            (((MainWindow)Application.Current.MainWindow).WindowBlurEffect as System.Windows.Media.Effects.BlurEffect).Radius = 0;
+            ((MainWindow)Application.Current.MainWindow).WindowBlurEffect.Radius = 0;
 
             // WPF throws here unless the dialog was opened with ShowDialog.
             this.DialogResult = true;
