@@ -313,7 +313,7 @@ namespace AU3500_FWUpdater
                         len = PacketSizeEP;
                     }
                     else {
-                        len = (uint)(fwSize - totalWritten);
+                        len = fwSize - totalWritten;
                     }
 
                     while (retry-- > 0) {
